@@ -72,6 +72,7 @@ namespace HALHUD
                 while(Dr.Read()){
                     sessions.AppendValues(Dr["id_session"],Dr["table_name"]);
                 }
+                Dr.Close();
             }
             catch(Exception e)
             {
@@ -124,7 +125,7 @@ namespace HALHUD
 
             NpgsqlCommand dbcmd = dbCon.CreateCommand();
 
-            string myselect = "SELECT ht.table_name, p.player_name, d.seat, d.id_hand, s.id_session, (SELECT count(*) FROM holdem_hand_player_statistics WHERE id_player = p.id_player and id_limit = htss.id_limit) as HandsPlayed, (SELECT count(flg_vpip) FROM holdem_hand_player_statistics WHERE flg_vpip is true and id_player = p.id_player and id_limit = htss.id_limit) as VPIP, (SELECT count(*) FROM holdem_hand_player_statistics WHERE cnt_p_raise >= 1 and id_player = p.id_player and id_limit = htss.id_limit) as PFR FROM holdem_hand_player_statistics as s, holdem_table_session_summary as htss, holdem_table as ht, player as p, holdem_hand_player_detail as d WHERE s.id_session = " + session + " and s.id_hand = " + maxHand + " and s.id_hand = d.id_hand and s.id_session = htss.id_session and d.id_player = p.id_player and htss.id_table = ht.id_table ORDER BY d.seat";
+            string myselect = "SELECT ht.table_name, p.player_name, d.seat, d.id_hand, s.id_session, (SELECT count(*) FROM holdem_hand_player_statistics WHERE id_player = p.id_player and id_limit = htss.id_limit) as HandsPlayed, (SELECT count(flg_vpip) FROM holdem_hand_player_statistics WHERE flg_vpip is true and id_player = p.id_player and id_limit = htss.id_limit) as VPIP, (SELECT count(*) FROM holdem_hand_player_statistics WHERE cnt_p_raise >= 1 and id_player = p.id_player and id_limit = htss.id_limit) as PFR FROM holdem_hand_player_statistics as s, holdem_table_session_summary as htss, holdem_table as ht, player as p, holdem_hand_player_detail as d WHERE s.id_session = " + session + " and s.id_hand = " + maxHand + " and s.id_hand = d.id_hand and s.id_player = d.id_player and s.id_session = htss.id_session and d.id_player = p.id_player and htss.id_table = ht.id_table ORDER BY d.seat";
             dbcmd.CommandText = myselect;
             NpgsqlDataReader reader = dbcmd.ExecuteReader();
             while(reader.Read())
@@ -134,6 +135,7 @@ namespace HALHUD
                                                 (long)reader["VPIP"],
                                                 (long)reader["PFR"]));
             }
+            reader.Close();
             
             return true;
         }
@@ -168,6 +170,7 @@ namespace HALHUD
                     dbCon.Open();
                 } catch (Exception e) {
                     statusBox.Buffer.Text += e.Message.ToString();
+                    dbCon = null;
                     doRefresh = false;
                     return false;
                 }
