@@ -95,7 +95,7 @@ namespace HALHUD
         public bool RefreshStats()
         {
             if (!doRefresh)
-                return false;
+                return true;
             
             if(stats == null) {
                 stats = new NodeStore (typeof (PlayerStats));

@@ -193,6 +193,7 @@ namespace HALHUD
             this.password.CanFocus = true;
             this.password.Name = "password";
             this.password.IsEditable = true;
+            this.password.Visibility = false;
             this.vbox4.Add (this.password);
             Gtk.Box.BoxChild w11 = (Gtk.Box.BoxChild) this.vbox4 [this.password];
             w11.Position = 3;

@@ -163,11 +163,13 @@ INSERT INTO holdem_hand_player_detail
         {
             HALHUD win = Start("wrong", "1 day");
             Assert.Contains("28P01", Status(win));
+            Assert.True(win.RefreshStats()); // the 10-second timer's handler keeps its timer
 
             ToolButton preferences = Find<Toolbar>(win, "toolbar1").Children.OfType<ToolButton>().Single();
             ((Button)preferences.Child).Click();
             PrefsWindow prefs = Prefs();
             Assert.Equal("wrong", Find<Entry>(prefs, "password").Text);
+            Assert.False(Find<Entry>(prefs, "password").Visibility);
             Find<Entry>(prefs, "password").Text = "hud";
             prefs.Respond(ResponseType.Ok);
             ListSessions(win, "1 day");
