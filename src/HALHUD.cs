@@ -10,7 +10,7 @@ namespace HALHUD
     {	
         Gtk.NodeStore stats;
         NpgsqlConnection dbCon;
-        string server;
+        string connectionString;
         int session;
         Gtk.ListStore sessions;
         PrefsWindow prefsDiag;
@@ -162,11 +162,11 @@ namespace HALHUD
                 doRefresh = false;
                 return false;
             }
-            server = "Server=" + settings.Servername + "; Database=" + settings.Database + "; User ID=" + settings.Username + "; Password=" + settings.Password + ";";
+            connectionString = "Server=" + settings.Servername + "; Database=" + settings.Database + "; User ID=" + settings.Username + "; Password=" + settings.Password + ";";
             
             if (dbCon == null) {
                 try {
-                    dbCon = new NpgsqlConnection(server);
+                    dbCon = new NpgsqlConnection(connectionString);
                     dbCon.Open();
                 } catch (Exception e) {
                     statusBox.Buffer.Text += e.Message.ToString();
