@@ -65,14 +65,14 @@ namespace HALHUD
             tableSelect.AddAttribute (cellRenderer, "text", 1);
             tableSelect.Model = sessions;
     
-            NpgsqlDataReader Dr;
+            NpgsqlDataReader reader;
             try
             {
-                Dr = selectCmd.ExecuteReader();
-                while(Dr.Read()){
-                    sessions.AppendValues(Dr["id_session"],Dr["table_name"]);
+                reader = selectCmd.ExecuteReader();
+                while(reader.Read()){
+                    sessions.AppendValues(reader["id_session"],reader["table_name"]);
                 }
-                Dr.Close();
+                reader.Close();
             }
             catch(Exception e)
             {
