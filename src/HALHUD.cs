@@ -76,7 +76,7 @@ namespace HALHUD
             }
             catch(Exception e)
             {
-                statusBox.Buffer.Text += e.Message.ToString();
+                statusBox.Buffer.Text += e.Message;
             }
             
             if (tableSelect.Active == -1)
@@ -119,7 +119,7 @@ namespace HALHUD
             {
                  maxHand = (long) selectCmd.ExecuteScalar();
             } catch(Exception e) {
-                statusBox.Buffer.Text += e.Message.ToString();
+                statusBox.Buffer.Text += e.Message;
             }
 
 
@@ -169,7 +169,7 @@ namespace HALHUD
                     dbCon = new NpgsqlConnection(connectionString);
                     dbCon.Open();
                 } catch (Exception e) {
-                    statusBox.Buffer.Text += e.Message.ToString();
+                    statusBox.Buffer.Text += e.Message;
                     dbCon = null;
                     doRefresh = false;
                     return false;
@@ -194,8 +194,7 @@ namespace HALHUD
             TreeIter iter;
             if((sender as ComboBox).GetActiveIter(out iter))
             {
-                int i = (int)sessions.GetValue(iter,0);
-                session = i;
+                session = (int)sessions.GetValue(iter,0);
                 RefreshStats();
             }
         }
@@ -389,8 +388,8 @@ namespace HALHUD
         {
             PlayerName = name;
             HandsPlayed = handsplayed;
-            PFR = (double)pfr / (double)handsplayed;
-            VPIP = (double)vpip / (double)handsplayed;
+            PFR = (double)pfr / handsplayed;
+            VPIP = (double)vpip / handsplayed;
         }
         
         [Gtk.TreeNodeValue (Column=2)]
